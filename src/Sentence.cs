@@ -13,7 +13,7 @@ namespace GnssTool.NMEA
         /// Each pattern expects the whole sentence including the trailing CR LF; the checksum
         /// suffix is optional.
         /// </summary>
-        protected const string PROPRIETARY_PATTERN = @"^(?<StartDelimiter>\!|\$)P(<Code>[0-9A-Z]{3})(?<Data>[^\*]+)(\*(?<Checksum>[0-9A-F]{2}))?\r\n$";
+        protected const string PROPRIETARY_PATTERN = @"^(?<StartDelimiter>\!|\$)P(?<Code>[0-9A-Z]{3})(?<Data>[^\*]+)(\*(?<Checksum>[0-9A-F]{2}))?\r\n$";
         protected const string QUERY_PATTERN = @"^\$(?<SourceTalker>[0-9A-Z]{2})(?<TargetTalker>[0-9A-Z]{2})Q,(?<Data>[0-9A-Z]{3})(\*(?<Checksum>[0-9A-F]{2}))?\r\n$";
         protected const string PARAMETRIC_PATTERN = @"^\$(?<Talker>[0-9A-Z]{2})(?<Formater>[0-9A-Z]{3})((?<Data>(,[^,\*]*)*)(\*(?<Checksum>[0-9A-F]{2}))?)\r\n$";
         protected const string ENCAPSULATION_PATTERN = @"^\!(?<Talker>[0-9A-Z]{2})(?<Formater>[0-9A-Z]{3}),(?<Total>[0-9]+),(?<Number>[0-9]+),(?<Identifier>[0-9]*)(?<Data>(,[^,\*]*)*),(?<EncapsulatedData>[^,\*]*),(?<FillBits>[0-9]+)(\*(?<Checksum>[0-9A-F]{2}))?\r\n$";
@@ -79,12 +79,9 @@ namespace GnssTool.NMEA
         protected static SentenceTypes GetSentenseType(string sentence)
         {
             // Order matters: a sentence matching several patterns takes the first kind tested
-            // here.
-            if (parametricRegex.IsMatch(sentence))
-            {
-                return SentenceTypes.Parametric;
-            }
-            else if (encapsulationRegex.IsMatch(sentence))
+            // here, so query and proprietary sentences are tested before the parametric form
+            // that they also match.
+            if (encapsulationRegex.IsMatch(sentence))
             {
                 return SentenceTypes.Encapsulation;
             }
@@ -95,6 +92,10 @@ namespace GnssTool.NMEA
             else if (queryRegex.IsMatch(sentence))
             {
                 return SentenceTypes.Query;
+            }
+            else if (parametricRegex.IsMatch(sentence))
+            {
+                return SentenceTypes.Parametric;
             }
             return SentenceTypes.Unknown;
         }

@@ -92,7 +92,8 @@ namespace GnssTool.NMEA.Sentences
             // Rebuilds the checksummed text from parsed fields in order. Talker "AI", formatter
             // "VDM", total 2, number 1 and identifier 3 give "AIVDM,2,1,3", then Data, a comma,
             // the payload, a comma and the fill bits. Data follows the identifier with no comma.
-            return string.Format("{0}{1},{2},{3},{4}{5},{6},{7}", Talker, Formatter, Total, Number, Identifier, Data, EncapsulatedData, FillBits);
+            // An empty identifier (kept as int.MinValue) is written back as an empty field.
+            return string.Format("{0}{1},{2},{3},{4}{5},{6},{7}", Talker, Formatter, Total, Number, Identifier == int.MinValue ? "" : Identifier.ToString(), Data, EncapsulatedData, FillBits);
         }
     }
 }
