@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using GnssTool.NMEA.Sources;
 using Xunit;
 
@@ -23,16 +25,49 @@ namespace GnssTool.NMEA.Tests
                 var parser = new NmeaParser(source);
                 var parsed = new ConcurrentQueue<Sentence>();
                 parser.ParsedSentence += (sender, e) => { Assert.Same(source, sender); parsed.Enqueue(e); };
+                pair.Feed(GGA);
                 source.Open();
-                pair.WriteUntil(GGA, () => parsed.Count >= 2);
+                Assert.True(SpinWait.SpinUntil(() => parsed.Count >= 2, 5000));
                 source.Close();
 
                 int count = parsed.Count;
-                pair.Write(GGA);
                 Thread.Sleep(500);
-                Assert.InRange(count, 2, 100);
                 Assert.Equal(count, parsed.Count);
                 Assert.All(parsed, s => Assert.Equal(GGA, s.ToString()));
+            }
+        }
+        #endregion
+
+        #region Job 8: detect which serial ports carry NMEA
+        [Fact]
+        public void DetectorFindsPortThatCarriesNmea()
+        {
+            using (var pair = new PseudoTerminalPair())
+            {
+                pair.Feed(GGA);
+                var progress = new List<double>();
+                var detector = new SerialPortDetector();
+                detector.Progress += (sender, e) => progress.Add(e.Progress);
+
+                var config = Assert.Single(detector.Detect(new[] { pair.Port }, new[] { 4800, 9600 }));
+                Assert.Equal(pair.Port, config.Port);
+                Assert.Equal(4800, config.BaudRate);
+                Assert.Equal(new[] { 1.0 }, progress);
+            }
+        }
+
+        [Fact]
+        public void DetectorPassesOverSilentPortAndStopsWhenCancelled()
+        {
+            using (var pair = new PseudoTerminalPair())
+            {
+                var detector = new SerialPortDetector();
+                Assert.Empty(detector.Detect(new[] { pair.Port }, new[] { 4800 }));
+
+                var progress = new List<double>();
+                detector.Progress += (sender, e) => { progress.Add(e.Progress); e.CancellationPending = true; };
+                Assert.Empty(detector.Detect(new[] { pair.Port + "-missing", pair.Port }, new[] { 4800, 9600 }));
+                Assert.Equal(new[] { 0.25 }, progress);
             }
         }
         #endregion
@@ -59,22 +94,23 @@ namespace GnssTool.NMEA.Tests
                     Thread.Sleep(100);
             }
 
-            public void Write(string text)
+            /// <summary>
+            /// Writes text to the other end every 100 ms until disposed.
+            /// </summary>
+            public void Feed(string text)
             {
-                using (var stream = new FileStream(_other, FileMode.Open, FileAccess.Write))
+                byte[] bytes = Encoding.ASCII.GetBytes(text);
+                Task.Run(() =>
                 {
-                    byte[] bytes = Encoding.ASCII.GetBytes(text);
-                    stream.Write(bytes, 0, bytes.Length);
-                }
-            }
-
-            public void WriteUntil(string text, Func<bool> done)
-            {
-                for (int i = 0; i < 50 && !done(); i++)
-                {
-                    Write(text);
-                    Thread.Sleep(100);
-                }
+                    using (var stream = new FileStream(_other, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1))
+                    {
+                        while (!_socat.HasExited)
+                        {
+                            stream.Write(bytes, 0, bytes.Length);
+                            Thread.Sleep(100);
+                        }
+                    }
+                });
             }
 
             public void Dispose()
