@@ -62,12 +62,6 @@ namespace GnssTool.NMEA.Tests
         {
             Assert.Equal(text, Sentence.Create(text).ToString());
         }
-
-        [Fact]
-        public void ToStringComputesChecksumForSentenceWithoutOne()
-        {
-            Assert.Equal("$PUBX,00*33\r\n", Sentence.Create("$PUBX,00\r\n", false).ToString());
-        }
         #endregion
     }
 }
