@@ -251,7 +251,10 @@ namespace GnssTool.NMEA
         {
             // Throws InvalidOperationException when no source has this name; with duplicate names
             // the first match wins.
-            return _sources.First(s => s.Key.Name.Equals(id)).Key;
+            lock (_locker)
+            {
+                return _sources.First(s => s.Key.Name.Equals(id)).Key;
+            }
         }
 
         public NmeaParser GetParser(SourceHandler source)

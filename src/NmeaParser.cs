@@ -197,7 +197,10 @@ namespace GnssTool.NMEA
                     InvalidSentence(Source, sentence);
                 }
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                logger.Error(e, e.Message);
+            }
         }
         #endregion
         #region OnCorrectSentence(string sentence)
@@ -210,7 +213,10 @@ namespace GnssTool.NMEA
                     CorrectSentence(Source, sentence);
                 }
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                logger.Error(e, e.Message);
+            }
         }
         #endregion
         #region OnParsedSentence(Sentence sentence)
@@ -223,7 +229,10 @@ namespace GnssTool.NMEA
                     ParsedSentence(Source, sentence);
                 }
             }
-            catch (Exception) { }
+            catch (Exception e)
+            {
+                logger.Error(e, e.Message);
+            }
         }
         #endregion
         #endregion

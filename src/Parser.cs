@@ -107,6 +107,7 @@ namespace GnssTool.NMEA
             if (disposing)
             {
                 _watch.Stop();
+                _timeoutTimer.Dispose();
                 Timeout = null;
                 var s = Source;
                 if (s != null)

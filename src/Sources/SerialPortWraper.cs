@@ -58,13 +58,14 @@ namespace GnssTool.NMEA.Sources
         public void Open()
         {
             base.Open();
+            _Reader = null;
             // The stream's finalizer will not run. Dispose closes the stream explicitly instead.
             GC.SuppressFinalize(BaseStream);
         }
 
         /// <summary>
-        /// The reader is created once and kept, so bytes it has buffered carry over to the next
-        /// line. Once this is used, read only through it.
+        /// The reader is created once per opening and kept, so bytes it has buffered carry over to
+        /// the next line. Once this is used, read only through it.
         /// </summary>
         public string ReadLine()
         {

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using GnssTool.NMEA.Sentences;
 using Xunit;
@@ -85,6 +87,25 @@ namespace GnssTool.NMEA.Tests
             for (int i = 0; i < 25 && !timeouts.TryTake(out flowing, 200); i++)
                 source.Send(GGA);
             Assert.False(flowing);
+        }
+
+        [Fact]
+        public void DisposedParserStopsItsTimer()
+        {
+            WeakReference parser = DisposeNewParser(new TestSource("test"));
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            GC.Collect();
+
+            Assert.False(parser.IsAlive);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        static WeakReference DisposeNewParser(SourceHandler source)
+        {
+            var parser = new NmeaParser(source);
+            parser.Dispose();
+            return new WeakReference(parser);
         }
         #endregion
     }
