@@ -167,8 +167,7 @@ namespace GnssTool.NMEA
             {
                 // Keys are copied first because RemoveSource removes entries from the dictionary
                 // being walked.
-                SourceHandler[] ss = _sources.Keys.ToArray();
-                foreach (var item in ss)
+                foreach (var item in _sources.Keys.ToArray())
                 {
                     RemoveSource(item);
                 }

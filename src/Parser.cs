@@ -62,7 +62,7 @@ namespace GnssTool.NMEA
                 }
                 // The timer checks once per interval, so a silent source is flagged between one
                 // and two intervals after its last data.
-                _timeoutTimer.Interval = (double)_timeoutPeriod;
+                _timeoutTimer.Interval = _timeoutPeriod;
             }
         }
         #endregion
@@ -75,7 +75,7 @@ namespace GnssTool.NMEA
             _receivedHandler = new NmeaEventHandler<byte[]>(source_Received);
             source.Received += _receivedHandler;
             _timeoutTimer.Elapsed += new ElapsedEventHandler(_timeoutTimer_Elapsed);
-            _timeoutTimer.Interval = (double)_timeoutPeriod;
+            _timeoutTimer.Interval = _timeoutPeriod;
             // The timer starts at construction, so timeout checks run even before the first data
             // arrives.
             _timeoutTimer.Enabled = true;
@@ -109,10 +109,9 @@ namespace GnssTool.NMEA
                 _watch.Stop();
                 _timeoutTimer.Dispose();
                 Timeout = null;
-                var s = Source;
-                if (s != null)
+                if (Source != null)
                 {
-                    s.Received -= _receivedHandler;
+                    Source.Received -= _receivedHandler;
                 }
             }
         }
