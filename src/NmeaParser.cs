@@ -82,18 +82,18 @@ namespace GnssTool.NMEA
                 // check full sentence
                 if (_buffer.Contains(TERMINATION_DELIMITER))
                 {
-                    string @string;
+                    string sentence;
                     // try parse sentences from buffer
                     do
                     {
                         // Takes everything up to and including the first CR LF, e.g.
                         // "$GPGGA,...*47\r\n$GP" yields the first sentence and leaves "$GP"
                         // buffered.
-                        @string = _buffer.Substring(0, _buffer.IndexOf(TERMINATION_DELIMITER) + TERMINATION_DELIMITER.Length);
+                        sentence = _buffer.Substring(0, _buffer.IndexOf(TERMINATION_DELIMITER) + TERMINATION_DELIMITER.Length);
                         _buffer = _buffer.Substring(_buffer.IndexOf(TERMINATION_DELIMITER) + TERMINATION_DELIMITER.Length);
                         if (_initialized) // preventing from parsing incomplete sentence
                         {
-                            ParseSentence(@string);
+                            ParseSentence(sentence);
                         }
                         _initialized = true;
                     }

@@ -15,7 +15,7 @@ namespace GnssTool.NMEA.Sources
         /// </summary>
         internal const int IdealNmeaBufferSize = 128;
 
-        private StreamReader _Reader;
+        private StreamReader _reader;
 
 
         /// <summary>
@@ -58,7 +58,7 @@ namespace GnssTool.NMEA.Sources
         public void Open()
         {
             base.Open();
-            _Reader = null;
+            _reader = null;
             // The stream's finalizer will not run. Dispose closes the stream explicitly instead.
             GC.SuppressFinalize(BaseStream);
         }
@@ -69,10 +69,10 @@ namespace GnssTool.NMEA.Sources
         /// </summary>
         public string ReadLine()
         {
-            if (_Reader == null)
-                _Reader = new StreamReader(BaseStream, Encoding.ASCII, detectEncodingFromByteOrderMarks: false, bufferSize: IdealNmeaBufferSize);
+            if (_reader == null)
+                _reader = new StreamReader(BaseStream, Encoding.ASCII, detectEncodingFromByteOrderMarks: false, bufferSize: IdealNmeaBufferSize);
 
-            return _Reader.ReadLine();
+            return _reader.ReadLine();
         }
 
         protected override void Dispose(bool disposing)
