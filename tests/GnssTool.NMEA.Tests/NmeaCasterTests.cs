@@ -5,7 +5,7 @@ namespace GnssTool.NMEA.Tests
 {
     public class NmeaCasterTests
     {
-        #region Job 6: fan several sources into one set of events
+        #region Fan several sources into one set of events
         [Fact]
         public void CasterRaisesEachSourcesSentencesWithThatSource()
         {

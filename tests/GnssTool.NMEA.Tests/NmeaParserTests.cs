@@ -15,7 +15,7 @@ namespace GnssTool.NMEA.Tests
         const string VDM1 = "!AIVDM,2,1,3,B,55P5TL01VIaAL@7WKO@mBplU@<PDhh000000001S;AJ::4A80?4i@E53,0*3E\r\n";
         const string VDM2 = "!AIVDM,2,2,3,B,1@0000000000000,2*55\r\n";
 
-        #region Job 3: split a byte stream into sentences
+        #region Split a byte stream into sentences
         [Fact]
         public void ParserJoinsChunksAndDropsFirstPiece()
         {
@@ -51,7 +51,7 @@ namespace GnssTool.NMEA.Tests
         }
         #endregion
 
-        #region Job 4: rebuild a multi-part message
+        #region Rebuild a multi-part message
         [Fact]
         public void ParserRaisesGroupAfterLastPart()
         {
@@ -71,7 +71,7 @@ namespace GnssTool.NMEA.Tests
         }
         #endregion
 
-        #region Job 5: report a silent source
+        #region Report a silent source
         [Fact]
         public void ParserReportsTimeoutUntilDataFlowsAgain()
         {

@@ -5,7 +5,7 @@ namespace GnssTool.NMEA.Tests
 {
     public class SentenceTests
     {
-        #region Job 1: parse one sentence
+        #region Parse one sentence
         [Fact]
         public void CreateGivesEachKindWithItsFields()
         {
@@ -51,7 +51,7 @@ namespace GnssTool.NMEA.Tests
         }
         #endregion
 
-        #region Job 2: write a sentence back
+        #region Write a sentence back
         [Theory]
         [InlineData("$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n")]
         [InlineData("!AIVDM,2,1,3,B,55P5TL01VIaAL@7WKO@mBplU@<PDhh000000001S;AJ::4A80?4i@E53,0*3E\r\n")]

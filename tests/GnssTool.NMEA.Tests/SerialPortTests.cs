@@ -15,7 +15,7 @@ namespace GnssTool.NMEA.Tests
     {
         const string GGA = "$GPGGA,123519,4807.038,N,01131.000,E,1,08,0.9,545.4,M,46.9,M,,*47\r\n";
 
-        #region Job 7: read NMEA from a serial port
+        #region Read NMEA from a serial port
         [Fact]
         public void SerialPortSourceDeliversSentencesUntilClosed()
         {
@@ -38,7 +38,7 @@ namespace GnssTool.NMEA.Tests
         }
         #endregion
 
-        #region Job 8: detect which serial ports carry NMEA
+        #region Detect which serial ports carry NMEA
         [Fact]
         public void DetectorFindsPortThatCarriesNmea()
         {
